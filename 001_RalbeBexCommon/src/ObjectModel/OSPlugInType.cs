@@ -1,0 +1,9 @@
+namespace RalbeBexCommon.ObjectModel
+{
+    public enum OSPlugInType
+    {
+        ServicePlugIn = 0,
+        UIPlugIn = 1,
+    }
+
+}
