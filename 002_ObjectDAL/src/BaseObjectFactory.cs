@@ -4,7 +4,7 @@ namespace ObjectDAL
 {
     public static class BaseObjectFactory
     {
-        public static Object CreateByReflection(BaseObject baseObject)
+        public static BaseObject CreateByReflection(BaseObject baseObject)
         {
             object result = System.Activator.CreateInstanceFrom(baseObject.AssemblyName, baseObject.ClassName).Unwrap();
 
