@@ -137,6 +137,7 @@ namespace RemotePowerManagement.ServicePlugIn
 
                     resetState2Default(false);
                     Win32ShutDown.Do();
+                    _UserReaction = UserReaction.GracefulShutdown;
                     wTime = -1;
                 }
 
