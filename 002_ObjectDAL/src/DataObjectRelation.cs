@@ -215,7 +215,7 @@ namespace ObjectDAL
         public void WriteXml(XmlWriter writer)
         {
             writer.WriteStartElement("ObjectRelation");
-            writer.WriteElementString("FirstObjectID", _firstObjectID.ToString());
+            writer.WriteElementString("FirstObjectID", _firstObjectID.GetValueOrDefault().ToString());
 
             writer.WriteElementString("SecondObjectID", _relatedObjectID.ToString());
             writer.WriteElementString("Relationship", Relationship);

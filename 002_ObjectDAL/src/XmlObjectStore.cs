@@ -55,7 +55,7 @@ namespace ObjectDAL
                           XmlSerializer(typeof(Database));
 
                         defaultDB = (Database)serializer.Deserialize(
-                          XmlReader.Create(input, new XmlReaderSettings { XmlResolver = null }));
+                          XmlReader.Create(input, new XmlReaderSettings { XmlResolver = null, IgnoreWhitespace = true }));
 
                         // tuck the data in the appropriate arrays
                         foreach (BaseObject baseObj in defaultDB.Objects)

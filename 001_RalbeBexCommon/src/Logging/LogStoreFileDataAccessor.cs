@@ -144,7 +144,7 @@ namespace RalbeBexCommon.Logging
                 string line;
                 while ((line = sr.ReadLine()) != null)
                 {
-                    string[] parts = line.Split(_separator);
+                    string[] parts = line.Split(new[] { _separator }, 6);
 
                     var message = new LogMessage
                                       {

@@ -34,7 +34,7 @@ namespace RalbeBexCommon.ObjectModel
         [DataMember]
         public SystemType Type
         {
-            get { return (SystemType)Properties["Type"]; }
+            get { return (SystemType)Enum.Parse(typeof(SystemType), Properties["Type"].ToString()); }
             set { Properties["Type"] = value; }
         }
 

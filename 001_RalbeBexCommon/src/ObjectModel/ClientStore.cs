@@ -33,6 +33,11 @@ namespace RalbeBexCommon.ObjectModel
 		{
 			ClientRemoved += new ClientRemovedEventHandler(ClientRemovedHandler);
 			ClientAdded += new ClientAddedEventHandler(ClientAddedHandler);
+			ClientUpdated += new ClientUpdatedEventHandler(ClientUpdatedHandler);
+		}
+
+		private static void ClientUpdatedHandler(object sender, ClientUpdatedEventArgs e)
+		{
 		}
 
 		private static void ClientAddedHandler(object sender, ClientAddedEventArgs e)
