@@ -2,7 +2,6 @@
 # Builds every part, the stand-ins and the examples, then runs the tests under Mono.
 set -euo pipefail
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
 dotnet build RemotePowerManagement.sln -nologo -v q
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
