@@ -49,9 +49,9 @@ namespace RemotePowerManagement.Tests
             Assert.Equal("solo", lone.CustomData);
             Assert.Equal("pair", reread.GetObjectRelationships("pair").Single().Relationship);
 
-            reread.RemoveObject(reread.GetObject(second.UniqueID));
-            Assert.Null(reread.GetObject(second.UniqueID));
-            Assert.Null(reread.GetObjectRelationship(first.UniqueID, second.UniqueID));
+            reread.RemoveObject(reread.GetObject(first.UniqueID));
+            Assert.Null(reread.GetObject(first.UniqueID));
+            Assert.Empty(reread.GetObjectRelationships("pair"));
             reread.RemoveObjectRelationship(lone);
             Assert.Empty(reread.GetObjectRelationships("lone"));
             reread.RemoveObject(reread.GetObject(other.UniqueID));

@@ -320,6 +320,7 @@ namespace ObjectDAL
                                         objToRemove.UniqueID select
                                         rel).FirstOrDefault();
                     }
+                    if (relationship != null) break;
                 }
                 if (relationship != null)
                 {

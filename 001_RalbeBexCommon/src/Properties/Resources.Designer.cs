@@ -86,8 +86,7 @@ namespace RalbeBexCommon.Properties {
         /// <summary>
         ///   Looks up a localized string similar to ExceptionMessage: {0}
         ///ExceptionSource: {1}
-        ///ExceptonDetails:
-        ///{2}.
+        ///ExceptonDetails:.
         /// </summary>
         public static string ExceptionDetails {
             get {
