@@ -146,6 +146,9 @@ namespace RemotePowerManagement.Tests
             ClientStore.SetPlugInData(client.UniqueID, plugIn.UniqueID, "first state");
             ClientStore.SetPlugInData(client.UniqueID, plugIn.UniqueID, "second state");
             Assert.Equal("second state", ClientStore.GetPlugInData(client.UniqueID, plugIn.UniqueID));
+            ClientStore.SetPlugInData(0, plugIn.UniqueID, "first default");
+            ClientStore.SetPlugInData(0, plugIn.UniqueID, "second default");
+            Assert.Equal("second default", ClientStore.GetPlugInData(0, plugIn.UniqueID));
             Assert.Equal(plugIn.UniqueID, PlugInStore.GetPlugIn(plugIn.PlugInId).UniqueID);
 
             ClientStore.RemoveClient(updated);

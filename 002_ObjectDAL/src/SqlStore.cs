@@ -517,10 +517,6 @@ namespace ObjectDAL
             {
                 throw new NullReferenceException("relationship parameter is null");
             }
-            else if (relationship.FirstObject == null)
-            {
-                throw new ApplicationException("relationship FirstObject parameter is null");
-            }
             else if (relationship.RelatedObject == null)
             {
                 throw new NullReferenceException("related object is null");
