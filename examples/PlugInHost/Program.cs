@@ -19,7 +19,7 @@ namespace PlugInHost
     public static class Program
     {
         // The plug-in asks for a shutdown 10 s after it reports a shutdown status.
-        const int QuietPeriod = 12000;
+        const int QuietPeriod = 15000;
 
         static readonly ManualResetEvent s_finalStatus = new ManualResetEvent(false);
         static readonly AutoResetEvent s_statusReceived = new AutoResetEvent(false);

@@ -70,15 +70,24 @@ namespace SqlServer
                 while ((message = ReadMessage(out type)) != null)
                 {
                     var response = new TokenWriter();
-                    switch (type)
+                    try
                     {
-                        case PreLogin: WritePreLogin(response); break;
-                        case Login7: WriteLogin(response); break;
-                        case SqlBatch: RunBatch(message, response); break;
-                        case Rpc: RunRpc(message, response); break;
-                        case TransactionManager: RunTransactionRequest(message, response); break;
-                        case Attention: response.Done(0xFD, DoneAttention, 0); break;
-                        default: throw new NotSupportedException("TDS message type " + type);
+                        switch (type)
+                        {
+                            case PreLogin: WritePreLogin(response); break;
+                            case Login7: WriteLogin(response); break;
+                            case SqlBatch: RunBatch(message, response); break;
+                            case Rpc: RunRpc(message, response); break;
+                            case TransactionManager: RunTransactionRequest(message, response); break;
+                            case Attention: response.Done(0xFD, DoneAttention, 0); break;
+                            default: throw new NotSupportedException("TDS message type " + type);
+                        }
+                    }
+                    catch (Exception ex) when (!(ex is IOException))
+                    {
+                        response = new TokenWriter();
+                        response.Error(ex.Message, 50000);
+                        response.Done(0xFD, DoneError, 0);
                     }
                     Send(response.ToArray());
                 }
