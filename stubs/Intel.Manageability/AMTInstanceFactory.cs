@@ -37,8 +37,8 @@ namespace Intel.Manageability
     /// <summary>Reaches AMT devices.</summary>
     public static class AMTInstanceFactory
     {
-        public const int HttpPort = 16992;
-        public const int TlsPort = 16993;
+        const int HttpPort = 16992;
+        const int TlsPort = 16993;
 
         public static IAMTInstance Create(ConnectionInfo connectionInfo)
         {

@@ -65,15 +65,15 @@ namespace System.AddIn.Pipeline
     /// <summary>Keeps a contract alive while an adapter holds it.</summary>
     public class ContractHandle
     {
+        readonly IContract _contract;
+
         public ContractHandle(IContract contract)
         {
             if (contract == null)
             {
                 throw new ArgumentNullException("contract");
             }
-            Contract = contract;
+            _contract = contract;
         }
-
-        public IContract Contract { get; private set; }
     }
 }
