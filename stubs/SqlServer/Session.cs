@@ -14,7 +14,6 @@ namespace SqlServer
         const byte SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, TransactionManager = 0x0E, Login7 = 0x10, PreLogin = 0x12;
         const ushort DoneMore = 0x01, DoneError = 0x02, DoneInTransaction = 0x04, DoneCount = 0x10, DoneAttention = 0x20;
         const int PacketSize = 4096;
-        static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         static readonly Encoding Unicode = Encoding.Unicode;
         static long s_transactions;
 
@@ -185,7 +184,7 @@ namespace SqlServer
         static void WriteLogin(TokenWriter response)
         {
             response.EnvChange(1, Unicode.GetBytes("ObjectDAL"), Unicode.GetBytes("master"), true);
-            response.EnvChange(7, Collation, new byte[0], false);
+            response.EnvChange(7, TokenWriter.Collation, new byte[0], false);
             response.EnvChange(4, Unicode.GetBytes(PacketSize.ToString()), Unicode.GetBytes(PacketSize.ToString()), true);
             var ack = new TokenWriter();
             ack.Byte(1);

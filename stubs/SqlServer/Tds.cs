@@ -10,6 +10,9 @@ namespace SqlServer
     /// <summary>Writes the tokens of a tabular result message.</summary>
     sealed class TokenWriter
     {
+        /// <summary>The server's collation, Latin1_General_CI_AS.</summary>
+        public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+
         readonly MemoryStream _stream = new MemoryStream();
 
         public byte[] ToArray() { return _stream.ToArray(); }
@@ -209,7 +212,7 @@ namespace SqlServer
                     case Kind.Int: response.Byte(0x26); response.Byte(4); break;
                     case Kind.BigInt: response.Byte(0x26); response.Byte(8); break;
                     case Kind.Float: response.Byte(0x6D); response.Byte(8); break;
-                    default: response.Byte(0xE7); response.UShort(0xFFFF); response.Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); break;
+                    default: response.Byte(0xE7); response.UShort(0xFFFF); response.Bytes(TokenWriter.Collation); break;
                 }
                 response.BVarChar(reader.GetName(i));
             }
