@@ -85,6 +85,9 @@ namespace RemotePowerManagement.Tests
             Assert.Equal("blue", read["Colour"]);
             Assert.Equal("light", read["Weight"]);
             Assert.False(read.Properties.Contains("Size"));
+            BaseObject uncategorised = NewObject("sql-object", null);
+            uncategorised.UniqueID = obj.UniqueID;
+            Assert.ThrowsAny<Exception>(() => _store.UpdateObject(uncategorised));
 
             BaseObject related = NewObject("sql-related", "SqlThings");
             _store.AddObject(related);

@@ -302,7 +302,7 @@ namespace ObjectDAL
             }
             catch (Exception)
             {
-                return;
+                throw;
             }
         }
 
@@ -355,9 +355,9 @@ namespace ObjectDAL
                     }
                 }
             }
-            catch (Exception) //whatever, the object is already deleted
-            { 
-
+            catch (Exception)
+            {
+                throw;
             }
         }
 
@@ -556,9 +556,9 @@ namespace ObjectDAL
                     db.SubmitChanges();
                 }
             }
-            catch (Exception) //if we fail while committing the changes, don't worry about it, this object doesn't exist in the database anyways
-            { 
-
+            catch (Exception)
+            {
+                throw;
             }
 
         }
