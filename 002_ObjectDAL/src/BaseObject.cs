@@ -56,7 +56,7 @@ namespace ObjectDAL
             AssemblyName = info.GetString("AssemblyName");
             ClassName = info.GetString("ClassName");
             Category = info.GetString("Category");
-            Data = info.GetString("Data");
+            Data = info.GetValue("Data", typeof(object));
             Properties = (PropertyCollection)info.GetValue("Properties", typeof(PropertyCollection));
             IsLoaded = true;
         }
@@ -331,21 +331,21 @@ namespace ObjectDAL
             ClassName = reader.ReadElementContentAsString();
             Category = reader.ReadElementContentAsString();
 
+			String base64String = reader.ReadElementContentAsString();
 			try
 			{
 				Data = null;
 
-				String base64String = reader.ReadElementContentAsString();
 				if (base64String != null)
 				{
 					byte[] data = Convert.FromBase64String(base64String);
-					Data = System.Text.Encoding.ASCII.GetString(data);
+					Data = System.Text.Encoding.UTF8.GetString(data);
 				}
 			}
 			catch (Exception)
 			{
-				// not a base64 string so we will just read it raw
-				Data = reader.ReadElementContentAsObject();
+				// not a base64 string so we will just take it raw
+				Data = base64String;
 			}			
 
 			Properties.ReadXml(reader);
@@ -363,7 +363,7 @@ namespace ObjectDAL
 			{
 				string dataString = (string)Data;
 
-				byte[] data = System.Text.Encoding.ASCII.GetBytes(dataString);
+				byte[] data = System.Text.Encoding.UTF8.GetBytes(dataString);
 				string encoded = Convert.ToBase64String(data);
 
 				writer.WriteElementString("Data", encoded);

@@ -14,11 +14,34 @@ namespace ObjectDAL
     [Serializable()]
     public class BaseObjectCollection : List<BaseObject>, IXmlSerializable, ISerializable
     {
+        #region Constructors
+
+        protected BaseObjectCollection(SerializationInfo info, StreamingContext context)
+        {
+            int total = info.GetInt32("Count");
+
+            for (int i = 0; i < total; i++)
+            {
+                this.Add((BaseObject)info.GetValue("Object" + i.ToString(), typeof(BaseObject)));
+            }
+        }
+
+        public BaseObjectCollection()
+            : base()
+        {
+        }
+        #endregion
+
         #region ISerializable Members
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            info.AddValue("Objects", this);
+            info.AddValue("Count", this.Count);
+
+            for (int i = 0; i < this.Count; i++)
+            {
+                info.AddValue("Object" + i.ToString(), this[i]);
+            }
         }
 
         #endregion
@@ -32,9 +55,17 @@ namespace ObjectDAL
         public void ReadXml(XmlReader reader)
         {
             reader.MoveToContent();
+            // the serializer hands the reader its own element around the Objects element
+            bool wrapped = reader.Name != "Objects";
+            if (wrapped)
+            {
+                reader.ReadStartElement();
+                reader.MoveToContent();
+            }
             reader.MoveToAttribute("Count");
             Int32 total = Int32.Parse(reader.Value);
             reader.MoveToElement();
+            bool isEmpty = reader.IsEmptyElement;
             reader.Read();
 
             for (int i = 0; i < total; i++)
@@ -45,7 +76,14 @@ namespace ObjectDAL
                 reader.ReadEndElement();
                 this.Add(baseObject);
             }
-            reader.ReadEndElement();
+            if (!isEmpty)
+            {
+                reader.ReadEndElement();
+            }
+            if (wrapped)
+            {
+                reader.ReadEndElement();
+            }
         }
 
         public void WriteXml(XmlWriter writer)

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 
 namespace ObjectDAL
 {
@@ -6,7 +8,7 @@ namespace ObjectDAL
     {
         public static BaseObject CreateByReflection(BaseObject baseObject)
         {
-            object result = System.Activator.CreateInstanceFrom(baseObject.AssemblyName, baseObject.ClassName).Unwrap();
+            object result = System.Activator.CreateInstance(LoadAssembly(baseObject.AssemblyName).GetType(baseObject.ClassName, true));
 
             BaseObject reflectedBaseObject = (BaseObject)result;
             reflectedBaseObject.AssemblyName = baseObject.AssemblyName;
@@ -18,6 +20,20 @@ namespace ObjectDAL
             reflectedBaseObject.Name = baseObject.Name;
             reflectedBaseObject.IsLoaded = true;
             return reflectedBaseObject;
+        }
+
+        /// <summary>
+        /// Finds the assembly a stored object names among those loaded, else by its identity through the
+        /// normal probing rules, so that a stored path loads no assembly from elsewhere.
+        /// </summary>
+        internal static Assembly LoadAssembly(string assemblyName)
+        {
+            Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && string.Equals(a.Location, assemblyName, StringComparison.OrdinalIgnoreCase));
+            if (assembly == null)
+            {
+                assembly = Assembly.Load(AssemblyName.GetAssemblyName(assemblyName).FullName);
+            }
+            return assembly;
         }
     }
 }

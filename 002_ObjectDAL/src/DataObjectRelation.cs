@@ -39,7 +39,7 @@ namespace ObjectDAL
             FirstObject = (BaseObject)info.GetValue("FirstObject", typeof(BaseObject));
             RelatedObject = (BaseObject)info.GetValue("RelatedObject", typeof(BaseObject));
             Relationship = info.GetString("Relationship");
-            CustomData = info.GetString("CustomData");
+            CustomData = info.GetValue("CustomData", typeof(object));
         }
 
         #endregion
@@ -50,7 +50,8 @@ namespace ObjectDAL
             if (!reader.HasAttributes)
                 return null;
 
-            reader.MoveToAttribute(attributeName);
+            if (!reader.MoveToAttribute(attributeName))
+                return null;
             string result = reader.Value;
             reader.MoveToElement();
             return result;
@@ -105,7 +106,7 @@ namespace ObjectDAL
 
             try
             {
-                Assembly assembly = System.Reflection.Assembly.LoadFrom(assemblyName);
+                Assembly assembly = BaseObjectFactory.LoadAssembly(assemblyName);
                 Type[] types = assembly.GetTypes();
 
                 Type type = types.FirstOrDefault(t => t.FullName.Equals(className));
@@ -169,7 +170,7 @@ namespace ObjectDAL
             set
             {
                 _relatedObject = value;
-                _relatedObjectID = value.UniqueID;
+                _relatedObjectID = value == null ? 0 : value.UniqueID;
             }
         }
 

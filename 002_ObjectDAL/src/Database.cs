@@ -12,6 +12,19 @@ namespace ObjectDAL
         public BaseObjectCollection Objects { get; set; }
         public DataObjectRelationCollection Relations { get; set; }
 
+        #region Constructors
+
+        protected Database(SerializationInfo info, StreamingContext context)
+        {
+            Objects = (BaseObjectCollection)info.GetValue("Objects", typeof(BaseObjectCollection));
+            Relations = (DataObjectRelationCollection)info.GetValue("Relations", typeof(DataObjectRelationCollection));
+        }
+
+        public Database()
+        {
+        }
+        #endregion
+
         #region IXmlSerializable Members
 
         public XmlSchema GetSchema()

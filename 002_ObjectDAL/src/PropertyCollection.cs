@@ -122,7 +122,8 @@ namespace ObjectDAL
 				return null;
 
 			// Look for the attribute.
-			reader.MoveToAttribute(attributeName);
+			if (!reader.MoveToAttribute(attributeName))
+				return null;
 			string val = reader.Value;
 			// Position the reader back on the element node.
 			reader.MoveToElement();
@@ -188,12 +189,7 @@ namespace ObjectDAL
 			// Try & deserialize the object
 			try
 			{
-				Assembly asm = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && string.Equals(a.Location, assemblyName, StringComparison.OrdinalIgnoreCase));
-				if (asm == null)
-				{
-					// Resolve the assembly by its identity through the normal probing rules
-					asm = Assembly.Load(AssemblyName.GetAssemblyName(assemblyName));
-				}
+				Assembly asm = BaseObjectFactory.LoadAssembly(assemblyName);
 				Type[] types = asm.GetTypes();
 				Type ObjectType = types.FirstOrDefault(type => type.FullName.Equals(className));
 				// Only DataContract types are written with auto-serialization
@@ -218,9 +214,10 @@ namespace ObjectDAL
 		public void ReadXml(XmlReader reader)
 		{
 			// Read the root PropertyCollection element start
+			bool isEmpty = reader.IsEmptyElement;
 			reader.ReadStartElement(Constants.XmlPropertiesElement);
-			// If an element was found
-            if (reader.NodeType != XmlNodeType.EndElement)
+			// If the element has content and an end tag
+            if (!isEmpty)
 			{
                 while (reader.NodeType == XmlNodeType.Element)
 				{
@@ -256,8 +253,8 @@ namespace ObjectDAL
 			foreach (DictionaryEntry entry in this)
 			{
                 processed = false;
-				value = entry.Value.ToString();
-                objType = entry.Value.GetType();
+				value = Convert.ToString(entry.Value);
+                objType = entry.Value == null ? typeof(string) : entry.Value.GetType();
 				attrs = objType.GetCustomAttributes(false);
 				foreach (object attr in attrs)
 				{

@@ -31,7 +31,7 @@ namespace ObjectDAL
             // initialize the data members
             lock (_XmlFileLock)
             {
-                _CategoryBuckets = new SortedList();
+                _CategoryBuckets = new SortedList(StringComparer.InvariantCultureIgnoreCase);
                 _AllObjects = new List<IDataObject>();
                 _AllRelations = new List<IDataObjectRelation>();
 
@@ -299,7 +299,7 @@ namespace ObjectDAL
 
             if (objToRemove != null)
             {
-                // look for relationship and delete it as well
+                // look for the relationships and delete them as well
                 IDataObjectRelation relationship = null;
                 foreach (IDataObjectRelation curRelation in _AllRelations)
                 {
@@ -322,9 +322,12 @@ namespace ObjectDAL
                     }
                     if (relationship != null) break;
                 }
-                if (relationship != null)
+                while (relationship != null)
                 {
                     RemoveObjectRelationship(relationship);
+                    relationship = _AllRelations.FirstOrDefault(rel => (rel.FirstObject != null &&
+                                        rel.FirstObject.UniqueID == objToRemove.UniqueID) ||
+                                        rel.RelatedObject.UniqueID == objToRemove.UniqueID);
                 }
 
                 List<IDataObject> objectList =
