@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using RalbeBexCommon;
@@ -56,7 +57,7 @@ namespace RemotePowerManagement.Tests
             Assert.Contains("(y/n)", output);
             Assert.Equal(1, Count(output, "Status: GracefulShutdown, system 42"));
             Assert.Equal(1, Count(output, "Status: "));
-            Assert.Equal(1, Count(output, "Shutdown requested"));
+            Assert.Equal(1, Count(output, "Shutdown requested: .*, force no,"));
         }
 
         [Fact]
@@ -129,12 +130,30 @@ namespace RemotePowerManagement.Tests
 
             plugIn.SetPlugInState(null);
             plugIn.SetPlugInState(new PlugInState { CustomStateInfo = Convert.ToBase64String(new byte[] { 1, 2, 3 }) });
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new ForeignState());
+            plugIn.SetPlugInState(new PlugInState { CustomStateInfo = Convert.ToBase64String(stream.ToArray()) });
+            Assert.False(ForeignState.Built);
 
             var state = (RemotePowerManagementState)new BinaryFormatter().Deserialize(
                 new MemoryStream(Convert.FromBase64String(plugIn.GetPlugInState().CustomStateInfo)));
             Assert.True(state.ShowUserShutdownNotification);
             Assert.Equal(0, state.WaitingTime);
             Assert.Equal(0, state.SystemID);
+        }
+
+        /// <summary>
+        /// A serializable type that is not the plug-in's state, and tells whether a formatter built it.
+        /// </summary>
+        [Serializable]
+        public class ForeignState : IDeserializationCallback
+        {
+            public static bool Built;
+
+            public void OnDeserialization(object sender)
+            {
+                Built = true;
+            }
         }
 
         [Fact]

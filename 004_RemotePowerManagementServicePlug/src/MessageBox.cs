@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows;
 
@@ -39,7 +40,7 @@ namespace RemotePowerManagement.ServicePlugIn
             int msgboxStyle = (int)messageBoxButtons;
             int pResponse = 0;
 
-            WTSSendMessage(WTS_CURRENT_SERVER_HANDLE,
+            bool sent = WTSSendMessage(WTS_CURRENT_SERVER_HANDLE,
                            WTS_CURRENT_SESSION,
                            title,
                            title.Length,
@@ -51,7 +52,10 @@ namespace RemotePowerManagement.ServicePlugIn
                            true);
 
             int win32error = Marshal.GetLastWin32Error();
-            Marshal.ThrowExceptionForHR(win32error);
+            if (!sent)
+            {
+                throw new Win32Exception(win32error);
+            }
             return (MessageBoxResult)pResponse; //This should be the same as return value; 
         }
     }

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using PlugInServiceViews;
 using RalbeBexCommon;
 using RemotePowerManagementShared;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Windows;
@@ -93,6 +94,7 @@ namespace RemotePowerManagement.ServicePlugIn
             try
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new StateBinder();
                 MemoryStream ms = new MemoryStream(Convert.FromBase64String(_plugInState.CustomStateInfo));
                 _customState = (RemotePowerManagementState)bf.Deserialize(ms);
             }
@@ -199,6 +201,19 @@ namespace RemotePowerManagement.ServicePlugIn
 
                 resetState2Default(false);
                 Win32ShutDown.Do();
+            }
+        }
+
+        // Lets the formatter build the plug-in's own state type alone from the state a host hands in
+        private sealed class StateBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName != typeof(RemotePowerManagementState).FullName)
+                {
+                    throw new SerializationException(typeName);
+                }
+                return typeof(RemotePowerManagementState);
             }
         }
 

@@ -35,6 +35,8 @@ namespace RemotePowerManagement.ServicePlugIn
         internal static extern bool InitiateSystemShutdown(string lpMachineName, string lpMessage, int dwTimeout, bool bForceAppsClosed, bool bRebootAfterShutdown);
         [DllImport("kernel32.dll", ExactSpelling = true)]
         internal static extern bool SetProcessShutdownParameters(int dwLevel, int dwFlags);
+        [DllImport("kernel32.dll", SetLastError = true)]
+        internal static extern bool CloseHandle(IntPtr hObject);
 
         public static void Do()
         {
@@ -57,6 +59,7 @@ namespace RemotePowerManagement.ServicePlugIn
             LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tp.Luid);
             AdjustTokenPrivileges(htok, false, ref tp,
                 0, IntPtr.Zero, IntPtr.Zero);
+            CloseHandle(htok);
 
             uint lParamDoNothing = 0x00000000;
             SetProcessShutdownParameters(0, (int)lParamDoNothing);
@@ -64,7 +67,7 @@ namespace RemotePowerManagement.ServicePlugIn
                 null,    //this machine
                 dialogMessage,
                 timeout,
-                fSave,
+                !fSave,  // force the programs closed unless they may save first
                 fReboot);
         }
     }

@@ -3,7 +3,7 @@
  * (kernel32.dll, advapi32.dll, wtsapi32.dll), mapped to this library by
  * RemotePowerManagement.ServicePlugIn.dll.config. WTSSendMessage asks on the terminal and reads
  * the answer (y or n) from standard input; InitiateSystemShutdown prints what it was asked and
- * shuts nothing down; the token and session calls succeed.
+ * shuts nothing down; the token, handle and session calls succeed.
  */
 #include <stdio.h>
 #include <stdint.h>
@@ -63,6 +63,11 @@ int LookupPrivilegeValue(const char *host, const char *name, int64_t *luid)
 
 int AdjustTokenPrivileges(intptr_t token, int disableAll, void *newState, int length,
                           void *previousState, void *returnLength)
+{
+    return 1;
+}
+
+int CloseHandle(intptr_t handle)
 {
     return 1;
 }
