@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using ObjectDAL;
 using RalbeBexCommon;
 using RalbeBexCommon.ObjectModel;
@@ -92,6 +93,10 @@ namespace RemotePowerManagement.Tests
             TestStore.Use(new XmlObjectStore(file));
             var id = Guid.NewGuid();
             var plugIn = new PlugInData("Remote Power Management", "1.0", "Contoso Systems") { PlugInId = id, PlugInType = OSPlugInType.UIPlugIn };
+            Assert.Equal(OSPlugInType.ServicePlugIn, new PlugInData("Other", "1.0", "Contoso Systems").PlugInType);
+            var told = new CountdownEvent(2);
+            PlugInStore.PluginEventHandler onPlugIn = (s, e) => told.Signal();
+            PlugInStore.PluginEvent += onPlugIn;
             PlugInStore.AddPlugIn(plugIn);
             plugIn.Version = "1.1";
             PlugInStore.UpdatePlugIn(plugIn);
@@ -100,7 +105,7 @@ namespace RemotePowerManagement.Tests
 
             ClientStore.SetPlugInData(client.UniqueID, plugIn.UniqueID, "state one");
             ClientStore.SetPlugInData(0, plugIn.UniqueID, "for every client");
-            ClientStore.SetPlugInData(client.UniqueID, plugIn.UniqueID, "state two");
+            ClientStore.SetPlugInData(client.UniqueID, plugIn.UniqueID, "état deux");
             Assert.Equal(2, ObjectStore.Instance.GetObjectRelationships("Client-PlugIn").Count);
             ObjectStore.Instance.Commit();
 
@@ -109,7 +114,7 @@ namespace RemotePowerManagement.Tests
             Assert.Equal(plugIn.UniqueID, read.UniqueID);
             Assert.Equal("1.1", PlugInStore.GetPlugIn(plugIn.UniqueID).Version);
             Assert.Equal(OSPlugInType.UIPlugIn, read.PlugInType);
-            Assert.Equal("state two", ClientStore.GetPlugInData(client.UniqueID, plugIn.UniqueID));
+            Assert.Equal("état deux", ClientStore.GetPlugInData(client.UniqueID, plugIn.UniqueID));
             Assert.Equal("for every client", ClientStore.GetPlugInData(0, plugIn.UniqueID));
 
             ClientStore.RemovePlugInData(client.UniqueID, plugIn.UniqueID);
@@ -118,6 +123,8 @@ namespace RemotePowerManagement.Tests
             Assert.Null(ClientStore.GetPlugInData(0, plugIn.UniqueID));
             PlugInStore.RemovePlugIn(read);
             Assert.Empty(PlugInStore.GetPlugIns());
+            Assert.True(told.Wait(5000));
+            PlugInStore.PluginEvent -= onPlugIn;
         }
     }
 }

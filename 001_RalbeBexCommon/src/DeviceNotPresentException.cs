@@ -32,6 +32,6 @@ namespace RalbeBexCommon
 		/// </summary>
 		/// <param name="info"></param>
 		/// <param name="context"></param>
-		protected DeviceNotPresentException(SerializationInfo info, StreamingContext context) { }
+		protected DeviceNotPresentException(SerializationInfo info, StreamingContext context) : base(info, context) { }
 	}
 }

@@ -70,11 +70,12 @@ namespace RalbeBexCommon
             AddInToken plugInToken = plugInController.Token;
             // Get the domain for the plug-in.
             AppDomain plugInDomain = plugInController.AppDomain;
-            // Add a handler for unhandled exceptions in the plug-in domain.
+            // Add a handler for unhandled exceptions in the plug-in domain, once.
+            plugInDomain.UnhandledException -= PlugInDomain_UnhandledException;
             plugInDomain.UnhandledException += PlugInDomain_UnhandledException;
 
             // Add this domain to the plug-in domain dictionary.
-            s_plugInDomains.Add(plugInDomain, plugInToken);
+            s_plugInDomains[plugInDomain] = plugInToken;
         }
 
         static string s_logFilename = "Exceptions.log";

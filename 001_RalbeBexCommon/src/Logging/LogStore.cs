@@ -27,7 +27,8 @@ namespace RalbeBexCommon.Logging
             get
             {
                 int totalRecords;
-                return DataAccessor.Query(null, null, null, null, null, null, out totalRecords);
+                lock (_lockObj)
+                    return DataAccessor.Query(null, null, null, null, null, null, out totalRecords);
             }
         }
 

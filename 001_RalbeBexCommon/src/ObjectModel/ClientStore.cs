@@ -126,7 +126,7 @@ namespace RalbeBexCommon.ObjectModel
 			if (customData == null) objRelation.CustomData = string.Empty;
             else if (customData.GetType() == typeof(string))
             {
-                string base64customdata = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes((string)customData));
+                string base64customdata = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes((string)customData));
                 objRelation.CustomData = base64customdata;
             }
 			else objRelation.CustomData = customData;
@@ -166,7 +166,7 @@ namespace RalbeBexCommon.ObjectModel
 			//Decode customdata back to string before returning
             if (objRelation.CustomData.GetType() == typeof(string))
             {
-                string decoddedCustomData = Encoding.ASCII.GetString(Convert.FromBase64String((string)objRelation.CustomData));
+                string decoddedCustomData = Encoding.UTF8.GetString(Convert.FromBase64String((string)objRelation.CustomData));
                 return decoddedCustomData;
             }
 			else return objRelation.CustomData;

@@ -121,6 +121,14 @@ namespace RalbeBexCommon.ObjectModel
             }
             return false;
         }
+
+        /// <summary>
+        /// Overridden. Serves as a hash function that agrees with <see cref="Equals"/>.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return this.Domain.GetHashCode() ^ this.Password.GetHashCode() ^ this.Username.GetHashCode();
+        }
         #endregion
     }
 }

@@ -78,6 +78,10 @@ namespace RalbeBexCommon.ObjectModel
                 var convertToType = OSPlugInType.ServicePlugIn;
                 TypeConverter tc = TypeDescriptor.GetConverter(convertToType);
                 var typeNameString = Properties["PlugInType"];
+                if (typeNameString == null)
+                {
+                    return convertToType;
+                }
                 convertToType = (OSPlugInType)tc.ConvertFrom(typeNameString);
                 return convertToType;
             }

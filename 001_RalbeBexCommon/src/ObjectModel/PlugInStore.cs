@@ -30,7 +30,10 @@ namespace RalbeBexCommon.ObjectModel
 		{
 			ObjectStore.Instance.AddObject(plugin);
 			PlugInEventArgs pluginEventArgs = new PlugInEventArgs(plugin, PluginEventType.Added);
-			PluginEvent.BeginInvoke(null, pluginEventArgs, null, null);
+			foreach (PluginEventHandler handler in PluginEvent.GetInvocationList())
+			{
+				handler.BeginInvoke(null, pluginEventArgs, null, null);
+			}
 		}
 		/// <summary>
 		///
@@ -40,7 +43,10 @@ namespace RalbeBexCommon.ObjectModel
 		{
 			ObjectStore.Instance.RemoveObject(plugin);
 			PlugInEventArgs pluginEventArgs = new PlugInEventArgs(plugin, PluginEventType.Removed);
-			PluginEvent.BeginInvoke(null, pluginEventArgs, null, null);
+			foreach (PluginEventHandler handler in PluginEvent.GetInvocationList())
+			{
+				handler.BeginInvoke(null, pluginEventArgs, null, null);
+			}
 		}
 		/// <summary>
 		///
