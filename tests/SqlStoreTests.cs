@@ -21,7 +21,7 @@ namespace RemotePowerManagement.Tests
             string database = Path.Combine(Path.GetTempPath(), "objectdal-" + Guid.NewGuid().ToString("N") + ".db");
             _server = Process.Start(new ProcessStartInfo("mono",
                 Path.Combine(root, "stubs", "SqlServer", "bin", "Debug", "SqlServer.exe") + " --port 14331 --database " + database
-                + " --load " + Path.Combine(root, "002_ObjectDAL", "src", "Schema.sql"))
+                + " --load " + Path.Combine(root, "ObjectDAL", "Schema.sql"))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
