@@ -46,7 +46,7 @@ namespace PlugInServiceAdapters
      
         public void ServicePlugInEventAdd(IEventHandlerContract handler)
         {
-            EventHandler<PlugInNotificationEventArgs> viewHandler = new EventHandlerContractToViewHostAdapter(handler).Handler;
+            EventHandler<PlugInNotificationEventArgs> viewHandler = new EventHandlerContractToViewAddInAdapter(handler).Handler;
 
             _view.ServicePlugInEvent += viewHandler;
             ServiceEvent_handlers[handler] = viewHandler;

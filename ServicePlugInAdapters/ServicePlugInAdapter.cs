@@ -18,7 +18,7 @@ namespace ServicePlugInAdapters
         private ContractHandle _handle;
 
         // local event proxy variable
-        private EventHandlerViewToContractAddInAdapter _servicePlugInEvent_Handler;
+        private EventHandlerViewToContractHostAdapter _servicePlugInEvent_Handler;
 
         public ServicePlugInAdapter(IServicePlugInContract contract)
         {
@@ -59,7 +59,7 @@ namespace ServicePlugInAdapters
                 if (_servicePlugInEvent_Handler == null)
                 {
                     // (1) create strongly typed handler to wrap AddIn event, which is detectable across the AppDomains
-                    _servicePlugInEvent_Handler = new EventHandlerViewToContractAddInAdapter(this);
+                    _servicePlugInEvent_Handler = new EventHandlerViewToContractHostAdapter(this);
                     // (2) subscribe with the Application
                     _contract.ServicePlugInEventAdd(_servicePlugInEvent_Handler);
                 }

@@ -9,7 +9,7 @@ namespace ServicePlugInAdapters
     /// to PlugInNotificationEventArgs on the View side. It also prevents the underlying 
     /// contract object from being released by holding a ContractHandle to it.
     /// </summary>
-    public class EventArgsContractToViewAddInAdapter : PlugInNotificationEventArgs
+    public class EventArgsContractToViewHostAdapter : PlugInNotificationEventArgs
     {
         private IEventArgsContract _contract;
         private ContractHandle _handle;
@@ -30,7 +30,7 @@ namespace ServicePlugInAdapters
             }
         }
 
-        public EventArgsContractToViewAddInAdapter(IEventArgsContract contract)
+        public EventArgsContractToViewHostAdapter(IEventArgsContract contract)
         {
             _contract = contract;
             _handle = new ContractHandle(contract);

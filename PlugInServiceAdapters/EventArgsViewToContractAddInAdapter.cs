@@ -8,7 +8,7 @@ using RalbeBexCommon;
 
 namespace PlugInServiceAdapters
 {
-    public class EventArgsViewToContractHostAdapter : ContractBase, IEventArgsContract
+    public class EventArgsViewToContractAddInAdapter : ContractBase, IEventArgsContract
     {
         EventArgs _view;
 
@@ -22,7 +22,7 @@ namespace PlugInServiceAdapters
             get { return ((PlugInNotificationEventArgs)_view).CustomPlugInData; }
         }
 
-        public EventArgsViewToContractHostAdapter(EventArgs view)
+        public EventArgsViewToContractAddInAdapter(EventArgs view)
             : base()
         {
             _view = view;

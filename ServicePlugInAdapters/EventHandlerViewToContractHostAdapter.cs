@@ -10,14 +10,14 @@ namespace ServicePlugInAdapters
     /// <summary>
     /// This proxy/adapter class converts the Event Contracts on the application (Contract) side to View strong types
     /// </summary>
-    public class EventHandlerViewToContractAddInAdapter : ContractBase, IEventHandlerContract
+    public class EventHandlerViewToContractHostAdapter : ContractBase, IEventHandlerContract
     {
         // This is the event to which plug-ins can subscribe
         internal EventHandler<PlugInNotificationEventArgs> _event;
 
         // This is the sender of the event
         private object _sender;
-        public EventHandlerViewToContractAddInAdapter(object sender)
+        public EventHandlerViewToContractHostAdapter(object sender)
         {
             _sender = sender;
         }
@@ -28,7 +28,7 @@ namespace ServicePlugInAdapters
             // otherwise you'll hang the Plugin application
             if (_event != null)
             {
-                PlugInNotificationEventArgs viewArgs = new EventArgsContractToViewAddInAdapter(args);
+                PlugInNotificationEventArgs viewArgs = new EventArgsContractToViewHostAdapter(args);
                 foreach (EventHandler<PlugInNotificationEventArgs> subscriber in _event.GetInvocationList())
                     subscriber.BeginInvoke(_sender, viewArgs, null, null);
             }

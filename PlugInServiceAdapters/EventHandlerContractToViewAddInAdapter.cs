@@ -8,12 +8,12 @@ using RalbeBexCommon;
 
 namespace PlugInServiceAdapters
 {
-    public class EventHandlerContractToViewHostAdapter
+    public class EventHandlerContractToViewAddInAdapter
     {
         IEventHandlerContract _eventHandlerContract;
         ContractHandle _eventHandlerContractHandle;
 
-        public EventHandlerContractToViewHostAdapter(IEventHandlerContract contract)
+        public EventHandlerContractToViewAddInAdapter(IEventHandlerContract contract)
         {
             _eventHandlerContract = contract;
             _eventHandlerContractHandle = new ContractHandle(contract);
@@ -21,7 +21,7 @@ namespace PlugInServiceAdapters
 
         public void Handler(object sender, EventArgs args)
         {
-            _eventHandlerContract.Handler(new EventArgsViewToContractHostAdapter(args));
+            _eventHandlerContract.Handler(new EventArgsViewToContractAddInAdapter(args));
         }
 
         internal IEventHandlerContract GetSourceContract()
