@@ -107,7 +107,7 @@ namespace RemotePowerManagement.ServicePlugIn
             _AlertRequired = _customState.ShowUserShutdownNotification;
 
 
-            Thread newdialogThread = new Thread(new ThreadStart(this.showtime));
+            Thread newdialogThread = new Thread(new ThreadStart(this.showShutdownDialog));
             newdialogThread.Start();
         }
 
@@ -217,7 +217,7 @@ namespace RemotePowerManagement.ServicePlugIn
             }
         }
 
-        private void showtime()
+        private void showShutdownDialog()
         {
             _UserReaction = UserReaction.NoResponse;
             powerControlThread = new Thread(doPowerControlProcess);
