@@ -91,10 +91,7 @@ namespace ObjectDAL
         /// <param name="propertyName"></param>
         private void OnPropertyChanged(String propertyName)
         {
-            PropertyChangedEventArgs e =
-                new PropertyChangedEventArgs(propertyName);
-
-            this.PropertyChanged(this, e);
+            this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #endregion

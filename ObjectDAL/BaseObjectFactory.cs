@@ -8,9 +8,7 @@ namespace ObjectDAL
     {
         public static BaseObject CreateByReflection(BaseObject baseObject)
         {
-            object result = System.Activator.CreateInstance(LoadAssembly(baseObject.AssemblyName).GetType(baseObject.ClassName, true));
-
-            BaseObject reflectedBaseObject = (BaseObject)result;
+            BaseObject reflectedBaseObject = (BaseObject)System.Activator.CreateInstance(LoadAssembly(baseObject.AssemblyName).GetType(baseObject.ClassName, true));
             reflectedBaseObject.AssemblyName = baseObject.AssemblyName;
             reflectedBaseObject.Category = baseObject.Category;
             reflectedBaseObject.ClassName = baseObject.ClassName;

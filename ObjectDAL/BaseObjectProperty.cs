@@ -158,10 +158,7 @@ namespace ObjectDAL
 
         private void OnPropertyChanged(String propertyName)
         {
-            PropertyChangedEventArgs e =
-                new PropertyChangedEventArgs(propertyName);
-
-            this.PropertyChanged(this, e);
+            this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         private void BaseObjectPropertyPropertyChanged(

@@ -112,8 +112,7 @@ namespace ObjectDAL
                 Type type = types.FirstOrDefault(t => t.FullName.Equals(className));
                
                 XmlSerializer serializer = new XmlSerializer(type);
-                object result = serializer.Deserialize(textReader);
-                return result;
+                return serializer.Deserialize(textReader);
             }
             catch (Exception exception)
             {

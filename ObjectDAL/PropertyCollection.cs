@@ -198,12 +198,11 @@ namespace ObjectDAL
 					throw new XmlException("XML Property '" + name + "' refers to a type that is not a DataContract type");
 				}
 				XmlSerializer ser = new XmlSerializer(ObjectType);
-				object ret = ser.Deserialize(treader); ;
-				return ret;
+				return ser.Deserialize(treader);
 			}
 			catch (Exception ex)
 			{
-				throw new ArgumentException("Could not De-Serialize object from XML!", ex); ;
+				throw new ArgumentException("Could not De-Serialize object from XML!", ex);
 			}
 		}
 

@@ -81,7 +81,7 @@ namespace ObjectDAL
                     if (query.Count() == 0)
                         return null;
 
-                    List<BaseObject> objects = query.Cast<BaseObject>().ToList();
+                    List<BaseObject> objects = query.ToList();
                     List<IDataObject> toReturn = new List<IDataObject>();
 
                     foreach (var objToCheck in objects)
@@ -424,14 +424,14 @@ namespace ObjectDAL
                     DataObjectRelation retObj;
                     if(uniqueID1 == 0)
                     {
-                        retObj = (from relation in relationships.Cast<DataObjectRelation>()
+                        retObj = (from relation in relationships
                                         where relation.FirstDataObjectID == null
                                         where relation.RelatedDataObjectID == uniqueID2
                                         select relation).FirstOrDefault();
                     }
                     else
                     {
-                        retObj = (from relation in relationships.Cast<DataObjectRelation>()
+                        retObj = (from relation in relationships
                                         where relation.FirstDataObjectID == uniqueID1
                                         where relation.RelatedDataObjectID == uniqueID2
                                         select relation).FirstOrDefault();
@@ -595,8 +595,7 @@ namespace ObjectDAL
             Type objType = Type.GetType(assemblyQualifiedName);
             XmlSerializer xmlSerializer = new XmlSerializer(objType);
             StringReader textReader = new StringReader(data);
-            var val = xmlSerializer.Deserialize(textReader);
-            return val;
+            return xmlSerializer.Deserialize(textReader);
         }
 
         private static BaseObject ConvertToBaseObject(IDataObject obj, BaseObject objToStore)
@@ -606,12 +605,12 @@ namespace ObjectDAL
                 objToStore = new BaseObject()
                 {
                     AssemblyName = ((BaseObject)obj).AssemblyName,
-                    Category = ((BaseObject)obj).Category,
+                    Category = obj.Category,
                     ClassName = ((BaseObject)obj).ClassName,
-                    Data = ((BaseObject)obj).Data,
-                    Name = ((BaseObject)obj).Name,
-                    Properties = ((BaseObject)obj).Properties,
-                    UniqueID = ((BaseObject)obj).UniqueID
+                    Data = obj.Data,
+                    Name = obj.Name,
+                    Properties = obj.Properties,
+                    UniqueID = obj.UniqueID
                 };
             }
             return objToStore;

@@ -45,24 +45,17 @@ namespace ObjectDAL
                     {
                         input = new FileStream(_Filename, FileMode.Open);
 
-                        // create a new default Database
-                        Database defaultDB = new Database();
-                        defaultDB.Objects = new BaseObjectCollection();
-                        defaultDB.Relations = new DataObjectRelationCollection();
-
                         // Deserialize the xml into allObjects
                         XmlSerializer serializer = new
                           XmlSerializer(typeof(Database));
 
-                        defaultDB = (Database)serializer.Deserialize(
+                        Database defaultDB = (Database)serializer.Deserialize(
                           XmlReader.Create(input, new XmlReaderSettings { XmlResolver = null, IgnoreWhitespace = true }));
 
                         // tuck the data in the appropriate arrays
                         foreach (BaseObject baseObj in defaultDB.Objects)
                         {
-                            object newObject =
-                              BaseObjectFactory.CreateByReflection(baseObj);
-                            AddObject((BaseObject)newObject);
+                            AddObject(BaseObjectFactory.CreateByReflection(baseObj));
                         }
 
                         foreach (DataObjectRelation baseRel in
@@ -271,8 +264,7 @@ namespace ObjectDAL
 
             // this internal code is necessary for gathering the custom
             // properties which will be merged later
-            BaseObject baseUpdatedObject = (BaseObject)updatedObject;
-            baseUpdatedObject.CopyTo((BaseObject)origObject);
+            ((BaseObject)updatedObject).CopyTo((BaseObject)origObject);
         }
 
         public void RemoveObject(IDataObject obj)

@@ -24,8 +24,7 @@ namespace RemotePowerManagement.ServicePlugIn
             BinaryFormatter bf = new BinaryFormatter();
             MemoryStream ms = new MemoryStream();
             bf.Serialize(ms, eventObj);
-            byte[] rpmArr = ms.ToArray();
-            _rpmEvent = Convert.ToBase64String(rpmArr);
+            _rpmEvent = Convert.ToBase64String(ms.ToArray());
         }
 
         public override PlugInEventData EventData

@@ -61,8 +61,8 @@ namespace RemotePowerManagement.ServicePlugIn
                 0, IntPtr.Zero, IntPtr.Zero);
             CloseHandle(htok);
 
-            uint lParamDoNothing = 0x00000000;
-            SetProcessShutdownParameters(0, (int)lParamDoNothing);
+            int lParamDoNothing = 0x00000000;
+            SetProcessShutdownParameters(0, lParamDoNothing);
             InitiateSystemShutdown(
                 null,    //this machine
                 dialogMessage,

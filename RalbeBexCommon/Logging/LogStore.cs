@@ -36,7 +36,7 @@ namespace RalbeBexCommon.Logging
 
 		static LogStore()
 		{
-			DataAccessor = new LogStoreFileDataAccessor("LogMessages.txt");;
+			DataAccessor = new LogStoreFileDataAccessor("LogMessages.txt");
 		}
 		/// <summary>
 		/// Log a message

@@ -103,8 +103,7 @@ namespace RalbeBexCommon.ObjectModel
 		public static Client GetClient(int uniqueId)
 		{
 			BaseObject dataObject = (BaseObject)ObjectStore.Instance.GetObject(uniqueId);
-			Client client = (Client)BaseObjectFactory.CreateByReflection(dataObject);
-			return client;
+			return (Client)BaseObjectFactory.CreateByReflection(dataObject);
 		}
 
 		#region Plugin Methods
@@ -126,8 +125,7 @@ namespace RalbeBexCommon.ObjectModel
 			if (customData == null) objRelation.CustomData = string.Empty;
             else if (customData.GetType() == typeof(string))
             {
-                string base64customdata = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes((string)customData));
-                objRelation.CustomData = base64customdata;
+                objRelation.CustomData = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes((string)customData));
             }
 			else objRelation.CustomData = customData;
 
@@ -158,16 +156,14 @@ namespace RalbeBexCommon.ObjectModel
 		/// <returns></returns>
 		public static object GetPlugInData(int uniqueSystemID, int plugInID)
 		{
-			DataObjectRelation objRelation = new DataObjectRelation();
-			objRelation = ObjectStore.Instance.GetObjectRelationship(uniqueSystemID, plugInID);
+			DataObjectRelation objRelation = ObjectStore.Instance.GetObjectRelationship(uniqueSystemID, plugInID);
 
 			if (objRelation == null) return null;
 
 			//Decode customdata back to string before returning
             if (objRelation.CustomData.GetType() == typeof(string))
             {
-                string decoddedCustomData = Encoding.UTF8.GetString(Convert.FromBase64String((string)objRelation.CustomData));
-                return decoddedCustomData;
+                return Encoding.UTF8.GetString(Convert.FromBase64String((string)objRelation.CustomData));
             }
 			else return objRelation.CustomData;
 		}

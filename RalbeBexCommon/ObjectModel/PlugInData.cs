@@ -61,8 +61,7 @@ namespace RalbeBexCommon.ObjectModel
                     return Guid.Empty;
                 }
 
-                var guid = new Guid(id);
-                return guid;
+                return new Guid(id);
             }
             set { Properties["PlugInId"] = value.ToString(); }
         }
