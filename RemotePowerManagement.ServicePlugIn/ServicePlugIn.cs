@@ -127,13 +127,13 @@ namespace RemotePowerManagement.ServicePlugIn
                     rpmEventObj.UserReaction = UserReaction.GracefulShutdown;
                     rpmEventObj.SystemId = _customState.SystemID;
                     rpmEventObj.Timestamp = _customState.Timestamp; 
-                    ServicePlugInEventArgs argx = new ServicePlugInEventArgs("responseStatus", rpmEventObj);
-                    argx.EventData.NotificationId = 0;
-                    argx.EventData.PlugInId = PlugInId;
+                    ServicePlugInEventArgs args = new ServicePlugInEventArgs("responseStatus", rpmEventObj);
+                    args.EventData.NotificationId = 0;
+                    args.EventData.PlugInId = PlugInId;
                     // Send the status to the client plugin
                     if (ServicePlugInEvent != null)
                     {
-                        ServicePlugInEvent(this, argx);
+                        ServicePlugInEvent(this, args);
                     }
                     Thread.Sleep(10000);
 
